@@ -6,7 +6,11 @@ using UnityStandIn;
 
 namespace UnityEngine {
 	public class Object {
-		public string name = string.Empty;
+		string objectName = string.Empty;
+		public string name {
+			get { return this is Component c ? c.gameObject.name : objectName; }
+			set { if (this is Component c) c.gameObject.name = value; else objectName = value; }
+		}
 		internal bool destroyed;
 
 		public static bool operator == (Object a, Object b) {

@@ -156,7 +156,7 @@ namespace UnityStandIn {
 			Broadcast("Update");
 			foreach (Coroutine coroutine in coroutines.ToArray()) {
 				if (coroutine.done || coroutine.owner.destroyed) coroutine.done = true;
-				else if (!(coroutine.waitingOn is Coroutine inner && !inner.done)) Advance(coroutine);
+				else if (!(coroutine.waitingOn is Coroutine inner && !inner.done) && !(coroutine.waitingOn is WWW www && !www.isDone)) Advance(coroutine);
 			}
 			coroutines.RemoveAll(c => c.done);
 			foreach (var due in invokes.FindAll(i => i.time <= Time.time)) {

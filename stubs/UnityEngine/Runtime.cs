@@ -78,11 +78,13 @@ namespace UnityEngine {
 		public Dictionary<string, string> headers { get { return new Dictionary<string, string> { ["Content-Type"] = "application/x-www-form-urlencoded" }; } }
 	}
 
-	// A real HTTP POST, made at once; WWW_ORIGIN, where set, replaces the URL's scheme, host and port.
+	// A real HTTP POST, sent at once and answered after one whole frame in flight, as over a network;
+	// WWW_ORIGIN, where set, replaces the URL's scheme, host and port.
 	public class WWW {
 		static readonly HttpClient client = new HttpClient { Timeout = TimeSpan.FromSeconds(10) };
+		readonly long sentFrame = Time.frameCount;
 		public string text = string.Empty;
-		public bool isDone { get { return true; } }
+		internal bool isDone { get { return Time.frameCount > sentFrame + 1; } }
 
 		public WWW (string url, byte[] postData, Dictionary<string, string> headers) {
 			string origin = System.Environment.GetEnvironmentVariable("WWW_ORIGIN");

@@ -15,8 +15,8 @@ public class UserMarble : Base
     float playerLoginH = 200f;
     float playerLoginTextH = 20f;
     float playerLoginTextP = 2f;
-    string sPlayerName = string.Empty;
-    string sPassword = string.Empty;
+    public string sPlayerName = string.Empty;
+    public string sPassword = string.Empty;
     bool bIsLoggingIn = false;
 
     GameObject oLoginPanel;
@@ -26,7 +26,7 @@ public class UserMarble : Base
 
     int playerId = 0;
     public string playerName = string.Empty;
-    bool bPlayerNameSet = false;
+    public bool bPlayerNameSet = false;
     int playerHiScore = 0;
     int playerGold = 0;
     int limboGold = 0;
@@ -87,7 +87,7 @@ public class UserMarble : Base
     string sLeaderboardScore9;
     string sLeaderboardName10;
     string sLeaderboardScore10;
-    bool bLeaderboardDataLoaded = false;
+    public bool bLeaderboardDataLoaded = false;
 
     private Rigidbody cachedRigidbody;
     private Transform cachedTransform;
@@ -789,7 +789,7 @@ public class UserMarble : Base
                 
                     // User preferences
                     _user_camera.queryCameraDistance ();
-                    _user_camera.queryMouseSpeed ();
+                    StartCoroutine (_user_camera.queryMouseSpeed ());
                     _config.unMute ();
 
                     _user.addConsoleMessage ("..game data loaded.  Enjoy dying :)");
