@@ -14,7 +14,7 @@ public class StartTests {
 		Assert.Contains("Label (394, 324, 100, 24) Name", screen);
 		Assert.Contains("PasswordField (462, 364, 150, 20)", screen);
 		Assert.Contains("Button (462, 424, 150, 20) Login / Register", screen);
-		Assert.Equal(4, Player.objects.Count(o => o.name == "Light"));
+		Assert.Equal(4, Game.Count("Light"));
 		Assert.Equal(new[] { "Shield", "Shell", "Bubble" }, Game.Find("Marble").children.Select(c => c.name));
 		Assert.Equal("grid_green", Game.Find("Marble Platform").GetComponent<Renderer>().material.name);
 	}
