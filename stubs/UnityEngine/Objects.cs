@@ -21,7 +21,6 @@ namespace UnityEngine {
 		public static implicit operator bool (Object o) { return o != null; }
 		public override bool Equals (object o) { return ReferenceEquals(this, o); }
 		public override int GetHashCode () { return base.GetHashCode(); }
-		public override string ToString () { return name; }
 
 		public static Object Instantiate (Object original, Vector3 position, Quaternion rotation) {
 			GameObject source = (GameObject) original, copy = new GameObject(source.name + "(Clone)");
@@ -85,7 +84,6 @@ namespace UnityEngine {
 		public GameObject gameObject;
 		public Transform transform { get { return gameObject.transform; } }
 		public T GetComponent<T> () where T : Component { return gameObject.GetComponent<T>(); }
-		public Component GetComponent (string type) { return gameObject.GetComponent(type); }
 	}
 
 	public class Behaviour : Component { }

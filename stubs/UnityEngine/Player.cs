@@ -168,7 +168,7 @@ namespace UnityStandIn {
 			Broadcast("OnGUI");
 			screen = GUI.pass;
 
-			foreach (Object destroyed in pendingDestroy.ToArray()) Kill(destroyed);
+			foreach (Object destroyed in pendingDestroy.ToArray()) Kill((GameObject) destroyed);
 			pendingDestroy.Clear();
 			Input.down.Clear(); Input.up.Clear();
 			Input.mouseDown = Input.mouseUp = false;
@@ -177,10 +177,8 @@ namespace UnityStandIn {
 			Input.typed = null;
 		}
 
-		static void Kill (Object destroyed) {
-			destroyed.destroyed = true;
-			if (destroyed is Component component) component.gameObject.components.Remove(component);
-			if (!(destroyed is GameObject o)) return;
+		static void Kill (GameObject o) {
+			o.destroyed = true;
 			objects.Remove(o);
 			foreach (Component c in o.components) c.destroyed = true;
 			foreach (GameObject child in o.children.ToArray()) Kill(child);
