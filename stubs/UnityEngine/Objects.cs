@@ -65,12 +65,12 @@ namespace UnityEngine {
 		}
 
 		public T GetComponent<T> () where T : Component {
-			foreach (Component c in components) if (c is T t && !c.destroyed) return t;
+			foreach (Component c in components) if (c is T t) return t;
 			return null;
 		}
 
 		public Component GetComponent (string type) {
-			foreach (Component c in components) if (c.GetType().Name == type && !c.destroyed) return c;
+			foreach (Component c in components) if (c.GetType().Name == type) return c;
 			return null;
 		}
 

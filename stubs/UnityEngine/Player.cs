@@ -102,7 +102,7 @@ namespace UnityStandIn {
 		}
 
 		static List<MonoBehaviour> Behaviours () {
-			return objects.Where(o => o.activeInHierarchy).SelectMany(o => o.components).OfType<MonoBehaviour>().Where(b => !b.destroyed).ToList();
+			return objects.Where(o => o.activeInHierarchy).SelectMany(o => o.components).OfType<MonoBehaviour>().ToList();
 		}
 
 		internal static void Awake (MonoBehaviour behaviour) { Send(behaviour, "Awake"); }
