@@ -136,7 +136,7 @@ namespace UnityStandIn {
 
 		static void Frame () {
 			Time.frameCount++;
-			Event.current.keyCode = Input.down.Contains("return") ? KeyCode.Return : Input.down.Contains("`") ? KeyCode.BackQuote : Input.down.Contains("escape") ? KeyCode.Escape : KeyCode.None;
+			Event.current.keyCode = Enum.GetValues<KeyCode>().FirstOrDefault(k => Input.GetKeyDown(k));
 
 			for (List<MonoBehaviour> due; (due = Behaviours().FindAll(b => !b.started)).Count > 0; ) {
 				foreach (MonoBehaviour behaviour in due) { behaviour.started = true; Send(behaviour, "Start"); }
