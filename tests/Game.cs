@@ -15,18 +15,26 @@ using Xunit;
 // server stand-in on a free loopback port.
 static class Game {
 	static readonly HttpClient client = new HttpClient();
-	static string origin;
+	public static readonly string origin;
 
 	static Game () {
+		int port = FreePort();
+		HttpListener listener = GameApi.Start(port);
+		new Thread(() => GameApi.Serve(listener)) { IsBackground = true }.Start();
+		origin = "http://127.0.0.1:" + port;
+		Origin(origin);
+	}
+
+	public static int FreePort () {
 		TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
 		probe.Start();
 		int port = ((IPEndPoint) probe.LocalEndpoint).Port;
 		probe.Stop();
-		HttpListener listener = GameApi.Start(port);
-		new Thread(() => GameApi.Serve(listener)) { IsBackground = true }.Start();
-		origin = "http://127.0.0.1:" + port;
-		System.Environment.SetEnvironmentVariable("WWW_ORIGIN", origin);
+		return port;
 	}
+
+	// Where the game's calls go from now on: another origin stands for a wrong setting or a lost network.
+	public static void Origin (string value) { System.Environment.SetEnvironmentVariable("WWW_ORIGIN", value); }
 
 	public static string Run (params string[] lines) {
 		Player.Reset();

@@ -1,4 +1,5 @@
 using System.Linq;
+using System.Reflection;
 using UnityEngine;
 using Xunit;
 
@@ -20,6 +21,13 @@ public class ServerTests {
 		screen = Game.Run(Game.Login("", "pw").Concat(Game.Commands("/console 3")).ToArray());
 		Assert.Contains("SERVER: A player name and a password are needed.", screen);
 		Assert.Contains("Button (462, 424, 150, 20) Login / Register", screen);
+
+		// An error page instead of an answer (the host name that the stand-in does not serve)
+		Game.Origin(Game.origin.Replace("127.0.0.1", "localhost"));
+		screen = Game.Run(Game.Login("dave", "pw").Concat(Game.Commands("/console 3")).ToArray());
+		Game.Origin(Game.origin);
+		Assert.Contains("Authentication failure.", screen);
+		Assert.Contains("Button (462, 424, 150, 20) Login / Register", screen);
 	}
 
 	[Fact]
@@ -32,13 +40,14 @@ public class ServerTests {
 
 	[Fact]
 	public void LeaderboardShowsTheBestRefreshesAndCloses () {
+		((System.Collections.IDictionary) typeof(GameApi).GetField("accounts", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Clear();
 		Game.Server("auth", "player_name=leader&password=pw");
 		Game.Server("update_hi_score", "player_name=leader&password=pw&hi_score=900");
 		string screen = Game.Run(Game.Login("leo", "pw").Concat(Game.Commands("/leaderboard")).ToArray());
 		Assert.Contains("Label (413, 260, 198, 20) Leaderboard", screen);
 		Assert.Contains("Label (413, 283, 99, 20) #1 - leader", screen);
 		Assert.Contains("Label (512, 283, 99, 20) 900", screen);
-		Assert.Contains("#10 - ", screen);
+		Assert.Contains("Label (413, 490, 99, 20) #10 - \n", screen);
 
 		Game.Server("update_hi_score", "player_name=leader&password=pw&hi_score=901");
 		Assert.Contains("Label (512, 283, 99, 20) 901", Game.Then("wait 5", "screen"));
@@ -49,15 +58,15 @@ public class ServerTests {
 	public void SkinsAreListedBoughtWornAndPreviewed () {
 		Game.Server("auth", "player_name=erin&password=pw");
 		Game.Server("deposit_gold", "player_name=erin&password=pw&gold_amount=60");
-		string screen = Game.Run(Game.Login("erin", "pw").Concat(Game.Commands("/console 3", "/listskins", "/listmyskins")).ToArray());
+		string screen = Game.Run(Game.Login("erin", "pw").Concat(Game.Commands("/console 3", "/listskins", "/skin red")).ToArray());
 		Assert.Contains("blue - 50g", screen);
-		Assert.Contains("green (1)", screen);
+		Assert.Contains("You must buy skins before using them (/buy skin red).", screen);
 
-		screen = Game.Then(Game.Commands("/buy skin blue", "/buy skin red", "/skin pink", "/skin red"));
+		screen = Game.Then(Game.Commands("/buy skin blue", "/buy skin red", "/skin pink", "/listmyskins"));
 		Assert.Contains("Skin 'blue' purchased successfully!  Do '/skin blue' to use.", screen);
 		Assert.Contains("Not enough gold to purchase skin 'red'!", screen);
 		Assert.Contains("Invalid skin.", screen);
-		Assert.Contains("You must buy skins before using them (/buy skin red).", screen);
+		Assert.Contains("blue (2)", screen);
 		Assert.Equal("10", Game.Server("query_gold", "player_name=erin&password=pw"));
 
 		Game.Then(Game.Commands("/skin blue"));
@@ -142,5 +151,12 @@ public class ServerTests {
 		Assert.Equal("0", Game.Server("query_gold", "player_name=kim&password=pw"));
 		Game.Then("wait 5");
 		Assert.Equal("2", Game.Server("query_gold", "player_name=kim&password=pw"));
+
+		// Gold picked up while the network is lost waits for the next deposit
+		Game.Origin("http://127.0.0.1:" + Game.FreePort());
+		Game.Then("collide Marble \"Marble Platform\"", "trigger Pickup Marble", "wait 0.1");
+		Game.Origin(Game.origin);
+		Game.Then("wait 5.1");
+		Assert.Equal("6", Game.Server("query_gold", "player_name=kim&password=pw"));
 	}
 }

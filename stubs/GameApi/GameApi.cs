@@ -14,7 +14,7 @@ public static class GameApi {
 		public int gold, hiScore, currentScore;
 		public string skin = "green";
 		public float effectsVolume = 1, musicVolume = 1, mouseSpeed = 1;
-		public List<string> skins = new List<string> { "green" };
+		public List<string> skins = new List<string>();
 	}
 
 	static readonly Dictionary<string, Account> accounts = new Dictionary<string, Account>();
@@ -66,9 +66,7 @@ public static class GameApi {
 			case "query_marble_skins":
 				return Reply(true, "", string.Join("|", catalogue.Select(s => s.name + ";" + s.price + ";" + s.id)));
 			case "query_leaderboard":
-				List<string> best = accounts.OrderByDescending(a => a.Value.hiScore).ThenBy(a => a.Key).Take(10).Select(a => a.Key + ";" + a.Value.hiScore).ToList();
-				while (best.Count < 10) best.Add(";");
-				return Reply(true, "", string.Join("|", best));
+				return Reply(true, "", string.Join("|", accounts.OrderByDescending(a => a.Value.hiScore).ThenBy(a => a.Key).Take(10).Select(a => a.Key + ";" + a.Value.hiScore)));
 			case "auth":
 				if (string.IsNullOrEmpty(name) || string.IsNullOrEmpty(password)) return Reply(false, "A player name and a password are needed.", "");
 				if (!accounts.ContainsKey(name)) {
@@ -93,7 +91,7 @@ public static class GameApi {
 			case "update_music_volume": return Reply(true, "", account.musicVolume = Float(form["volume"]));
 			case "update_mouse_speed": return Reply(true, "", account.mouseSpeed = Float(form["speed"]));
 			case "update_marble_skin":
-				if (!account.skins.Contains(form["skin"])) return Reply(false, "You do not own the skin " + form["skin"] + ".", "");
+				if (form["skin"] != "green" && !account.skins.Contains(form["skin"])) return Reply(false, "You do not own the skin " + form["skin"] + ".", "");
 				return Reply(true, "", account.skin = form["skin"]);
 			case "deposit_gold":
 				int amount = Int(form["gold_amount"]);

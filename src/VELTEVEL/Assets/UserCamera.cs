@@ -361,7 +361,7 @@ public class UserCamera : Base
 			form.AddField( "api_key", System.Convert.ToString( UnityScript.Lang.UnityRuntimeServices.GetProperty( _config, "marbleAPIKey" ) ) );
 			form.AddField( "player_name", System.Convert.ToString( getUserMarbleProperty( "sPlayerName" ) ) );
 			form.AddField( "password", System.Convert.ToString( getUserMarbleProperty( "sPassword" ) ) );
-			form.AddField( "speed", mouseSpeed.ToString() );
+			form.AddField( "speed", mouseSpeed.ToString( System.Globalization.CultureInfo.InvariantCulture ) );
 			
 			System.Collections.Generic.Dictionary<string,string> headers	= form.headers;
 			

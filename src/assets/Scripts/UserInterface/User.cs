@@ -373,7 +373,7 @@ public class User : Base
 			}
 			if (Input.GetAxis("Mouse ScrollWheel") != 0f)
 			{
-				consoleScrollBack += Mathf.RoundToInt(Input.GetAxis("Mouse ScrollWheel"));
+				consoleScrollBack += ((Input.GetAxis("Mouse ScrollWheel") > 0f) ? 1 : (-1));
 			}
 			if (!(consoleScrollBack <= consoleMessages.length - visibleLines))
 			{
@@ -399,7 +399,7 @@ public class User : Base
 					addConsoleMessage(RuntimeServices.op_Addition("Trying to load website: ", UserCommand));
 					Application.OpenURL(UserCommand);
 				}
-				if (UserCommand.Length > 1 && UserCommand.Substring(0, 1) == "/")
+				else if (UserCommand.Length > 1 && UserCommand.Substring(0, 1) == "/")
 				{
 					string[] parts = UserCommand.Split('/');
 					object commandArgs = null;
@@ -460,6 +460,7 @@ public class User : Base
 							}
 							catch (Exception)
 							{
+								addConsoleMessage("ERROR : Bad fly command");
 							}
 							break;
 						case "buy":
@@ -573,6 +574,7 @@ public class User : Base
 							}
 							catch (Exception)
 							{
+								addConsoleMessage("ERROR : Bad effectsvolume command");
 							}
 							break;
 						case "gift":
@@ -610,6 +612,7 @@ public class User : Base
 							}
 							catch (Exception)
 							{
+								addConsoleMessage("ERROR : Bad gift command");
 							}
 							break;
 						case "gui":
@@ -722,6 +725,7 @@ public class User : Base
 							}
 							catch (Exception)
 							{
+								addConsoleMessage("ERROR : Bad musicvolume command");
 							}
 							break;
 						case "mute":
@@ -764,7 +768,7 @@ public class User : Base
 							break;
 						case "screenshot":
 						{
-							string screenshotName = DateTime.Now.ToString("yyyy.MM.dd.hh.mm.ss");
+							string screenshotName = DateTime.Now.ToString("yyyy.MM.dd.HH.mm.ss");
 							Arg1s = null;
 							try
 							{

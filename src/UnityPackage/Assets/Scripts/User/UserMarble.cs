@@ -136,8 +136,8 @@ public class UserMarble : Base
     AudioClip soundPickup;
 
     string marbleSkin = string.Empty;
-    Dictionary<string, string[]> marbleSkinsData;
-    Dictionary<string, string[]> marbleMySkinsData;
+    Dictionary<string, string[]> marbleSkinsData = new Dictionary<string, string[]>();
+    Dictionary<string, string[]> marbleMySkinsData = new Dictionary<string, string[]>();
     string marbleDefaultSkin = "green";
     float fSkinPreviewLength = 3f;
     bool bIsPreviewingSkin = false;
@@ -699,7 +699,7 @@ public class UserMarble : Base
                     if (sParsedOutputVerify[0].Length > 0)
                     {
                         string[] sParsedOutputSuccess = sParsedOutputVerify[0].Split(new char[] { ":"[0] });
-                        if (sParsedOutputSuccess[1].Length > 0 && sParsedOutputSuccess[1] == "1")
+                        if (sParsedOutputSuccess.Length > 1 && sParsedOutputSuccess[1].Length > 0 && sParsedOutputSuccess[1] == "1")
                         {
                             _user.addConsoleMessage ("Skin '" + skin + "' purchased successfully!  Do '/skin " + skin + "' to use.");
                             StartCoroutine (queryGold ());
@@ -710,7 +710,7 @@ public class UserMarble : Base
                         }
 
                         string[] sParsedOutputError = sVerifyOutput.Split(new char[] { "\"" [0] });
-                        if (sParsedOutputError[5] != string.Empty) _user.addConsoleMessage ("SERVER: " + sParsedOutputError[5]);
+                        if (sParsedOutputError.Length > 5 && sParsedOutputError[5] != string.Empty) _user.addConsoleMessage ("SERVER: " + sParsedOutputError[5]);
                     }
                     bIsBuyingSkin = false;
                 }
@@ -773,7 +773,7 @@ public class UserMarble : Base
             if (sParsedOutputVerify [0].Length > 0) 
             {
                 string[] sParsedOutputSuccess = sParsedOutputVerify [0].Split (new char[] { ":" [0] });
-                if (sParsedOutputSuccess [1].Length > 0 && sParsedOutputSuccess [1] == "1")
+                if (sParsedOutputSuccess .Length > 1 && sParsedOutputSuccess [1].Length > 0 && sParsedOutputSuccess [1] == "1")
                 {
                     playerName = sPlayerName;
                     bPlayerNameSet = true;
@@ -798,7 +798,7 @@ public class UserMarble : Base
                 {
                     _user.addConsoleMessage ("Authentication failure.");
                     string[] sParsedOutputError = sVerifyOutput.Split(new char[] { "\"" [0] });
-                    if (sParsedOutputError[5] != string.Empty) _user.addConsoleMessage ("SERVER: " + sParsedOutputError[5]);
+                    if (sParsedOutputError.Length > 5 && sParsedOutputError[5] != string.Empty) _user.addConsoleMessage ("SERVER: " + sParsedOutputError[5]);
                 }
             }
             bIsLoggingIn = false;
@@ -873,7 +873,7 @@ public class UserMarble : Base
             if (sParsedOutputVerify[0].Length > 0)
             {
                 string[] sParsedOutputSuccess = sParsedOutputVerify[0].Split(new char[] { ":"[0] });
-                if (sParsedOutputSuccess[1].Length > 0 && sParsedOutputSuccess[1] == "1")
+                if (sParsedOutputSuccess.Length > 1 && sParsedOutputSuccess[1].Length > 0 && sParsedOutputSuccess[1] == "1")
                 {
                     string[] sParsedOutputPayload = sVerifyOutput.Split (new char[]{"\""[0]});
                     string payload = sParsedOutputPayload[9];
@@ -921,7 +921,7 @@ public class UserMarble : Base
                 if (sParsedOutputVerify[0].Length > 0)
                 {
                     string[] sParsedOutputSuccess = sParsedOutputVerify[0].Split(new char[] { ":"[0] });
-                    if (sParsedOutputSuccess[1].Length > 0 && sParsedOutputSuccess[1] == "1")
+                    if (sParsedOutputSuccess.Length > 1 && sParsedOutputSuccess[1].Length > 0 && sParsedOutputSuccess[1] == "1")
                     {
                         string[] sParsedOutputPayload = sVerifyOutput.Split (new char[]{"\"" [0]});
                         string payload = sParsedOutputPayload [9];
@@ -975,12 +975,13 @@ public class UserMarble : Base
                 if (sParsedOutputVerify [0].Length > 0)
                 {
                     string[] sParsedOutputSuccess = sParsedOutputVerify [0].Split (new char[]{":"[0]});
-                    if (sParsedOutputSuccess[1].Length > 0 && sParsedOutputSuccess[1] == "1")
+                    if (sParsedOutputSuccess.Length > 1 && sParsedOutputSuccess[1].Length > 0 && sParsedOutputSuccess[1] == "1")
                     {
                         string[] sParsedOutputPayload = sVerifyOutput.Split (new char[]{"\"" [0]});
                         sLeaderboardPayload = sParsedOutputPayload [9];
 
-                        string[] sLeaderboardPayloadParsed = sLeaderboardPayload.Split (new char[]{"|" [0]});
+                        // Padded for fewer than ten players: each place left has an empty name and score
+                        string[] sLeaderboardPayloadParsed = (sLeaderboardPayload + ";|;|;|;|;|;|;|;|;|;").Split (new char[]{"|" [0]});
                         string[] sLeaderboardPayloadParsed1 = sLeaderboardPayloadParsed [0].Split (new char[]{";" [0]});
                         sLeaderboardName1 = sLeaderboardPayloadParsed1 [0];
                         sLeaderboardScore1 = sLeaderboardPayloadParsed1 [1];
@@ -1015,7 +1016,7 @@ public class UserMarble : Base
                     
                         string[] sParsedOutputError = sVerifyOutput.Split(new char[] { "\"" [0] });
                         bLeaderboardDataLoaded = true;
-                        if (sParsedOutputError[5] != string.Empty) _user.addConsoleMessage ("SERVER: " + sParsedOutputError[5]);
+                        if (sParsedOutputError.Length > 5 && sParsedOutputError[5] != string.Empty) _user.addConsoleMessage ("SERVER: " + sParsedOutputError[5]);
                     }
                 }
                 bIsQueryingLeaderboard = false;
@@ -1044,15 +1045,15 @@ public class UserMarble : Base
             if (sParsedOutputVerify[0].Length > 0)
             {
                 string[] sParsedOutputSuccess = sParsedOutputVerify[0].Split(new char[] { ":"[0] });
-                if (sParsedOutputSuccess[1].Length > 0 && sParsedOutputSuccess[1] == "1")
+                if (sParsedOutputSuccess.Length > 1 && sParsedOutputSuccess[1].Length > 0 && sParsedOutputSuccess[1] == "1")
                 {	
                     string[] sParsedOutputVolume = sVerifyOutput.Split (new char[]{"\""[0]});
-                    audioSource.volume = float.Parse (sParsedOutputVolume[9]);
+                    audioSource.volume = float.Parse (sParsedOutputVolume[9], System.Globalization.CultureInfo.InvariantCulture);
                 }
                 else
                 {
                     string[] sParsedOutputError = sVerifyOutput.Split(new char[] { "\"" [0] });
-                    if (sParsedOutputError[5] != string.Empty) _user.addConsoleMessage ("SERVER: " + sParsedOutputError[5]);
+                    if (sParsedOutputError.Length > 5 && sParsedOutputError[5] != string.Empty) _user.addConsoleMessage ("SERVER: " + sParsedOutputError[5]);
                 }
             }
             bIsQueryingEffectsVolume = false;
@@ -1067,7 +1068,7 @@ public class UserMarble : Base
             WWWForm.AddField ("api_key", _config.marbleAPIKey);
             WWWForm.AddField ("player_name", sPlayerName);
             WWWForm.AddField ("password", sPassword);
-            WWWForm.AddField ("volume", audioSource.volume.ToString());
+            WWWForm.AddField ("volume", audioSource.volume.ToString(System.Globalization.CultureInfo.InvariantCulture));
             Dictionary<string, string> WWWHeaders = WWWForm.headers;
             byte[] WWWData = WWWForm.data;
 
@@ -1080,14 +1081,14 @@ public class UserMarble : Base
             if (sParsedOutputVerify[0].Length > 0)
             {
                 string[] sParsedOutputSuccess = sParsedOutputVerify[0].Split(new char[] { ":"[0] });
-                if (sParsedOutputSuccess[1].Length > 0 && sParsedOutputSuccess[1] == "1")
+                if (sParsedOutputSuccess.Length > 1 && sParsedOutputSuccess[1].Length > 0 && sParsedOutputSuccess[1] == "1")
                 {	
                     string[] sParsedOutputVolume = sVerifyOutput.Split (new char[]{"\"" [0]});
                 }
                 else
                 {
                     string[] sParsedOutputError = sVerifyOutput.Split(new char[] { "\"" [0] });
-                    if (sParsedOutputError[5] != string.Empty) _user.addConsoleMessage ("SERVER: " + sParsedOutputError[5]);
+                    if (sParsedOutputError.Length > 5 && sParsedOutputError[5] != string.Empty) _user.addConsoleMessage ("SERVER: " + sParsedOutputError[5]);
                 }
             }
             bIsUpdatingEffectsVolume = false;
@@ -1115,15 +1116,15 @@ public class UserMarble : Base
             if (sParsedOutputVerify[0].Length > 0)
             {
                 string[] sParsedOutputSuccess = sParsedOutputVerify[0].Split(new char[] { ":"[0] });
-                if (sParsedOutputSuccess[1].Length > 0 && sParsedOutputSuccess[1] == "1")
+                if (sParsedOutputSuccess.Length > 1 && sParsedOutputSuccess[1].Length > 0 && sParsedOutputSuccess[1] == "1")
                 {	
                     string[] sParsedOutputVolume = sVerifyOutput.Split (new char[]{"\""[0]});
-                    backgroundAudioSource.volume = float.Parse (sParsedOutputVolume[9]);
+                    backgroundAudioSource.volume = float.Parse (sParsedOutputVolume[9], System.Globalization.CultureInfo.InvariantCulture);
                 }
                 else
                 {
                     string[] sParsedOutputError = sVerifyOutput.Split(new char[] { "\"" [0] });
-                    if (sParsedOutputError[5] != string.Empty) _user.addConsoleMessage ("SERVER: " + sParsedOutputError[5]);
+                    if (sParsedOutputError.Length > 5 && sParsedOutputError[5] != string.Empty) _user.addConsoleMessage ("SERVER: " + sParsedOutputError[5]);
                 }
             }
             bIsQueryingMusicVolume = false;
@@ -1138,7 +1139,7 @@ public class UserMarble : Base
             WWWForm.AddField ("api_key", _config.marbleAPIKey);
             WWWForm.AddField ("player_name", sPlayerName);
             WWWForm.AddField ("password", sPassword);
-            WWWForm.AddField ("volume", backgroundAudioSource.volume.ToString());
+            WWWForm.AddField ("volume", backgroundAudioSource.volume.ToString(System.Globalization.CultureInfo.InvariantCulture));
             Dictionary<string, string> WWWHeaders = WWWForm.headers;
             byte[] WWWData = WWWForm.data;
 
@@ -1151,14 +1152,14 @@ public class UserMarble : Base
             if (sParsedOutputVerify[0].Length > 0)
             {
                 string[] sParsedOutputSuccess = sParsedOutputVerify[0].Split(new char[] { ":"[0] });
-                if (sParsedOutputSuccess[1].Length > 0 && sParsedOutputSuccess[1] == "1")
+                if (sParsedOutputSuccess.Length > 1 && sParsedOutputSuccess[1].Length > 0 && sParsedOutputSuccess[1] == "1")
                 {	
                     string[] sParsedOutputVolume = sVerifyOutput.Split (new char[]{"\"" [0]});
                 }
                 else
                 {
                     string[] sParsedOutputError = sVerifyOutput.Split(new char[] { "\"" [0] });
-                    if (sParsedOutputError[5] != string.Empty) _user.addConsoleMessage ("SERVER: " + sParsedOutputError[5]);
+                    if (sParsedOutputError.Length > 5 && sParsedOutputError[5] != string.Empty) _user.addConsoleMessage ("SERVER: " + sParsedOutputError[5]);
                 }
             }
             bIsUpdatingMusicVolume = false;
@@ -1187,7 +1188,7 @@ public class UserMarble : Base
             if (sParsedOutputVerify[0].Length > 0)
             {
                 string[] sParsedOutputSuccess = sParsedOutputVerify[0].Split (new char[]{":"[0]});
-                if (sParsedOutputSuccess[1].Length > 0 && sParsedOutputSuccess[1] == "1")
+                if (sParsedOutputSuccess.Length > 1 && sParsedOutputSuccess[1].Length > 0 && sParsedOutputSuccess[1] == "1")
                 {
                     string[] sParsedOutputData = sVerifyOutput.Split (new char[]{"\""[0]});
                     int queriedCurrentScore = int.Parse (sParsedOutputData[9]);
@@ -1202,7 +1203,7 @@ public class UserMarble : Base
                 else
                 {
                     string[] sParsedOutputError = sVerifyOutput.Split(new char[] { "\"" [0] });
-                    if (sParsedOutputError[5] != string.Empty) _user.addConsoleMessage ("SERVER: " + sParsedOutputError[5]);
+                    if (sParsedOutputError.Length > 5 && sParsedOutputError[5] != string.Empty) _user.addConsoleMessage ("SERVER: " + sParsedOutputError[5]);
                 }
             }
             bIsQueryingCurrentScore = false;
@@ -1257,7 +1258,7 @@ public class UserMarble : Base
             {
                 string[] sParsedOutputSuccess = sParsedOutputVerify[0].Split (new char[]{":"[0]});
 
-                if (sParsedOutputSuccess[1].Length > 0 && sParsedOutputSuccess[1] == "1")
+                if (sParsedOutputSuccess.Length > 1 && sParsedOutputSuccess[1].Length > 0 && sParsedOutputSuccess[1] == "1")
                 {
                     string[] sParsedOutputHiScore = sVerifyOutput.Split (new char[]{"\""[0]});
                     gameHiScore = int.Parse (sParsedOutputHiScore[9]);
@@ -1265,7 +1266,7 @@ public class UserMarble : Base
                 else
                 {
                     string[] sParsedOutputError = sVerifyOutput.Split(new char[] { "\"" [0] });
-                    if (sParsedOutputError[5] != string.Empty) _user.addConsoleMessage ("SERVER: " + sParsedOutputError[5]);
+                    if (sParsedOutputError.Length > 5 && sParsedOutputError[5] != string.Empty) _user.addConsoleMessage ("SERVER: " + sParsedOutputError[5]);
                 }
             }
             bIsQueryingHiScore = false;
@@ -1294,7 +1295,7 @@ public class UserMarble : Base
             if (sParsedOutputVerify[0].Length > 0)
             {
                 string[] sParsedOutputSuccess = sParsedOutputVerify[0].Split(new char[] { ":"[0] });
-                if (sParsedOutputSuccess[1].Length > 0 && sParsedOutputSuccess[1] == "1")
+                if (sParsedOutputSuccess.Length > 1 && sParsedOutputSuccess[1].Length > 0 && sParsedOutputSuccess[1] == "1")
                 {
                     string[] sParsedOutputHiScore = sVerifyOutput.Split (new char[]{"\"" [0]});
                     gameHiScore = int.Parse (sParsedOutputHiScore[9]);
@@ -1302,7 +1303,7 @@ public class UserMarble : Base
                 else
                 {
                     string[] sParsedOutputError = sVerifyOutput.Split(new char[] { "\"" [0] });
-                    if (sParsedOutputError[5] != string.Empty) _user.addConsoleMessage ("SERVER: " + sParsedOutputError[5]);
+                    if (sParsedOutputError.Length > 5 && sParsedOutputError[5] != string.Empty) _user.addConsoleMessage ("SERVER: " + sParsedOutputError[5]);
                 }
             }
             bIsUpdatingHiScore = false;
@@ -1333,7 +1334,7 @@ public class UserMarble : Base
             {
                 string[] sParsedOutputSuccess = sParsedOutputVerify[0].Split (new char[]{":"[0]});
 
-                if (sParsedOutputSuccess[1].Length > 0 && sParsedOutputSuccess[1] == "1")
+                if (sParsedOutputSuccess.Length > 1 && sParsedOutputSuccess[1].Length > 0 && sParsedOutputSuccess[1] == "1")
                 {
                     string[] sParsedOutputMarbleSkin = sVerifyOutput.Split (new char[]{"\""[0]});
                     StartCoroutine (setMarbleSkin (sParsedOutputMarbleSkin[9], false));
@@ -1341,7 +1342,7 @@ public class UserMarble : Base
                 else
                 {
                     string[] sParsedOutputError = sVerifyOutput.Split(new char[] { "\"" [0] });
-                    if (sParsedOutputError[5] != string.Empty) _user.addConsoleMessage ("SERVER: " + sParsedOutputError[5]);
+                    if (sParsedOutputError.Length > 5 && sParsedOutputError[5] != string.Empty) _user.addConsoleMessage ("SERVER: " + sParsedOutputError[5]);
                 }
             }
             bIsQueryingMarbleSkin = false;
@@ -1370,14 +1371,14 @@ public class UserMarble : Base
             if (sParsedOutputVerify[0].Length > 0)
             {
                 string[] sParsedOutputSuccess = sParsedOutputVerify[0].Split(new char[] { ":"[0] });
-                if (sParsedOutputSuccess[1].Length > 0 && sParsedOutputSuccess[1] == "1")
+                if (sParsedOutputSuccess.Length > 1 && sParsedOutputSuccess[1].Length > 0 && sParsedOutputSuccess[1] == "1")
                 {
                     string[] sParsedOutputMarbleSkin = sVerifyOutput.Split(new char[] { "\"" [0] });
                 }
                 else
                 {
                     string[] sParsedOutputError = sVerifyOutput.Split(new char[] { "\"" [0] });
-                    if (sParsedOutputError[5] != string.Empty) _user.addConsoleMessage ("SERVER: " + sParsedOutputError[5]);
+                    if (sParsedOutputError.Length > 5 && sParsedOutputError[5] != string.Empty) _user.addConsoleMessage ("SERVER: " + sParsedOutputError[5]);
                 }
             }
             bIsUpdatingMarbleSkin = false;
@@ -1406,7 +1407,7 @@ public class UserMarble : Base
             if (sParsedOutputVerify[0].Length > 0)
             {
                 string[] sParsedOutputSuccess = sParsedOutputVerify[0].Split (new char[]{":"[0]});
-                if (sParsedOutputSuccess[1].Length > 0 && sParsedOutputSuccess[1] == "1")
+                if (sParsedOutputSuccess.Length > 1 && sParsedOutputSuccess[1].Length > 0 && sParsedOutputSuccess[1] == "1")
                 {
                     string[] sParsedOutputGold = sVerifyOutput.Split (new char[]{"\""[0]});
                     serverGold = int.Parse (sParsedOutputGold[9]);
@@ -1414,7 +1415,7 @@ public class UserMarble : Base
                 else
                 {
                     string[] sParsedOutputError = sVerifyOutput.Split(new char[] { "\"" [0] });
-                    if (sParsedOutputError[5] != string.Empty) _user.addConsoleMessage ("SERVER: " + sParsedOutputError[5]);
+                    if (sParsedOutputError.Length > 5 && sParsedOutputError[5] != string.Empty) _user.addConsoleMessage ("SERVER: " + sParsedOutputError[5]);
                 }
             }
             bIsQueryingGold = false;
@@ -1448,7 +1449,7 @@ public class UserMarble : Base
             if (sParsedOutputVerify[0].Length > 0)
             {
                 string[] sParsedOutputSuccess = sParsedOutputVerify[0].Split(new char[] { ":"[0] });
-                if (sParsedOutputSuccess[1].Length > 0 && sParsedOutputSuccess[1] == "1")
+                if (sParsedOutputSuccess.Length > 1 && sParsedOutputSuccess[1].Length > 0 && sParsedOutputSuccess[1] == "1")
                 {
                     string[] sParsedOutputGold = sVerifyOutput.Split (new char[]{"\"" [0]});
                     serverGold = int.Parse (sParsedOutputGold[9]);
@@ -1456,9 +1457,13 @@ public class UserMarble : Base
                 else
                 {
                     string[] sParsedOutputError = sVerifyOutput.Split(new char[] { "\"" [0] });
-                    if (sParsedOutputError[5] != string.Empty) _user.addConsoleMessage ("SERVER: " + sParsedOutputError[5]);
+                    if (sParsedOutputError.Length > 5 && sParsedOutputError[5] != string.Empty) _user.addConsoleMessage ("SERVER: " + sParsedOutputError[5]);
                     limboGold += amount;
                 }
+            }
+            else
+            {
+                limboGold += amount;
             }
             bIsDepositingGold = false;
         } 
@@ -1492,7 +1497,7 @@ public class UserMarble : Base
             if (sParsedOutputVerify[0].Length > 0)
             {
                 string[] sParsedOutputSuccess = sParsedOutputVerify[0].Split(new char[] { ":"[0] });
-                if (sParsedOutputSuccess[1].Length > 0 && sParsedOutputSuccess[1] == "1")
+                if (sParsedOutputSuccess.Length > 1 && sParsedOutputSuccess[1].Length > 0 && sParsedOutputSuccess[1] == "1")
                 {
                     string[] sParsedOutputGold = sVerifyOutput.Split (new char[]{"\"" [0]});
                     if (sParsedOutputGold[9] == "no")
@@ -1508,7 +1513,7 @@ public class UserMarble : Base
                 else
                 {
                     string[] sParsedOutputError = sVerifyOutput.Split(new char[] { "\"" [0] });
-                    if (sParsedOutputError[5] != string.Empty) _user.addConsoleMessage ("SERVER: " + sParsedOutputError[5]);
+                    if (sParsedOutputError.Length > 5 && sParsedOutputError[5] != string.Empty) _user.addConsoleMessage ("SERVER: " + sParsedOutputError[5]);
                 }
             }
             bIsGiftingGold = false;
@@ -1573,7 +1578,11 @@ public class UserMarble : Base
 
     public override void land()
     {
-        if (!_config.bMuteAudio) audioSource.clip = soundLand;
+        if (!_config.bMuteAudio)
+        {
+            audioSource.clip = soundLand;
+            audioSource.Play ();
+        }
         currentJump = 0;
         maxPlayerHeight = cachedTransform.position.y;
     }
