@@ -773,7 +773,7 @@ public class UserMarble : Base
             if (sParsedOutputVerify [0].Length > 0) 
             {
                 string[] sParsedOutputSuccess = sParsedOutputVerify [0].Split (new char[] { ":" [0] });
-                if (sParsedOutputSuccess .Length > 1 && sParsedOutputSuccess [1].Length > 0 && sParsedOutputSuccess [1] == "1")
+                if (sParsedOutputSuccess.Length > 1 && sParsedOutputSuccess [1].Length > 0 && sParsedOutputSuccess [1] == "1")
                 {
                     playerName = sPlayerName;
                     bPlayerNameSet = true;
