@@ -268,13 +268,11 @@ public class UserCamera : Base
 	
 	public override void setMouseSpeed( float speed, bool bUpdateAPI )
 	{
-		bool bTrue = true;	
-		
 		orbitSpeedMultiplier 	= speed;
 		mouseSpeed 				= speed;
 			
 		// update server
-		if( bUpdateAPI == bTrue )
+		if( bUpdateAPI )
 		{
 			StartCoroutine( updateMouseSpeed() );
 		}
