@@ -177,11 +177,11 @@ public class UserMarble : Base
         soundLemoncreamMelody = Resources.Load ("Audio/lemoncream_melody") as AudioClip;
         soundPickup = Resources.Load ("Audio/pickup") as AudioClip;
 
-        audioSource = gameObject.AddComponent<AudioSource>() as AudioSource;
+        audioSource = gameObject.AddComponent<AudioSource>();
         audioSource.playOnAwake = false;
         audioSource.volume = 0;
 
-        backgroundAudioSource = gameObject.AddComponent<AudioSource>() as AudioSource;
+        backgroundAudioSource = gameObject.AddComponent<AudioSource>();
         backgroundAudioSource.clip = soundLemoncreamMelody;
         backgroundAudioSource.playOnAwake = true;
         backgroundAudioSource.volume = 0;
@@ -1358,7 +1358,7 @@ public class UserMarble : Base
             WWWForm.AddField ("api_key", _config.marbleAPIKey);
             WWWForm.AddField ("player_name", sPlayerName);
             WWWForm.AddField ("password", sPassword);
-            WWWForm.AddField ("skin", marbleSkin.ToString());
+            WWWForm.AddField ("skin", marbleSkin);
             Dictionary<string, string> WWWHeaders = WWWForm.headers;
             byte[] WWWData = WWWForm.data;
 
@@ -1475,7 +1475,6 @@ public class UserMarble : Base
 
     public override IEnumerator depositGoldAsGift(int amount, string recipient)
     {
-        bool bGiftGoldSuccess = false;
         if (bPlayerNameSet && !bIsGiftingGold)
         {
             bIsGiftingGold = true;
@@ -1550,8 +1549,7 @@ public class UserMarble : Base
             bIsJumping = true;
             if (bAllowedToJump == true)
             {
-                float newVerticalPosition = 0;
-                cachedRigidbody.velocity = new Vector3 (cachedRigidbody.velocity.x, newVerticalPosition, cachedRigidbody.velocity.z);
+                cachedRigidbody.velocity = new Vector3 (cachedRigidbody.velocity.x, 0, cachedRigidbody.velocity.z);
                 cachedRigidbody.AddForce(Vector3.up * (jumpForce + (getJumpForceBuff() * 12)));
                 if (!_config.bMuteAudio)
                 {
