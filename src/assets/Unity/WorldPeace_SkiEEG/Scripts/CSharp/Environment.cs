@@ -74,7 +74,7 @@ public class Environment : Base {
 		light.name = "Light";
 		light.transform.parent = lights.transform;
 
-		dynamic l = light.AddComponent<Light>();
+		Light l = light.AddComponent<Light>();
 		l.type = LightType.Point;
  		l.range = 100000;
 		l.intensity = 2.25f;
@@ -95,7 +95,7 @@ public class Environment : Base {
 		
 		platforms = Platforms.AddComponent<Platforms>();
 		
-		dynamic initialMarblePlatform = createMarblePlatform(0f, -3.5f, 0f, "grid_green", false);
+		Platform initialMarblePlatform = createMarblePlatform(0f, -3.5f, 0f, "grid_green", false);
 		if (_user._user_marble.getPickupCount() >= 100) initialMarblePlatform.enableRainbowMode();
 		initialMarblePlatform.makeNewPlatformOnLanding (bMakeNewPlatform);
 	}
@@ -123,7 +123,7 @@ public class Environment : Base {
 		platformObj.transform.position = new Vector3(x, y, z);
 		platformObj.transform.localScale = new Vector3(5f, 0.25f, 5f);
 		
-		dynamic platformComponent = platformObj.AddComponent<Platform>();
+		Platform platformComponent = platformObj.AddComponent<Platform>();
 		
 		platformObj.GetComponent<Renderer>().material = Resources.Load("Materials/" + materialName) as Material;
 		
@@ -141,11 +141,11 @@ public class Environment : Base {
 			dynamic rZ = UnityEngine.Random.Range (z-2f, z+2f);
 			pickupObj.transform.position = new Vector3(rX, y + 0.5f, rZ);
 			
-			dynamic pickupComponent = pickupObj.AddComponent<PickupGold>();
+			PickupGold pickupComponent = pickupObj.AddComponent<PickupGold>();
 			pickupComponent.setPlatform(platformComponent);
 		}
 		
-		return (Platform) platformObj.GetComponent<Platform>();
+		return platformObj.GetComponent<Platform>();
 		
 	}
 	

@@ -57,7 +57,7 @@ public class PickupGold : Base {
 				
 				if (!_config.bMuteAudio) _user._user_marble.playSoundPickup();
 				
-				dynamic userMarbleComponent = collider.GetComponent<UserMarble>();
+				UserMarble userMarbleComponent = collider.GetComponent<UserMarble>();
 				userMarbleComponent.incrementGameScore();
 				userMarbleComponent.incrementPickupCount();
 				
