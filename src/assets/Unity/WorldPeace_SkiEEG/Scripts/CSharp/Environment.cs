@@ -207,8 +207,7 @@ public class Environment : Base {
 		_user_camera.setCameraMinimumDistance 	( 0.15f	);
 		_user_camera.setCameraMaximumDistance	( 15f	);
 		
-		if (_user_camera.distance == null 
-				|| _user_camera.distance > _user_camera.distanceMax 
+		if (_user_camera.distance > _user_camera.distanceMax 
 				|| _user_camera.distance < _user_camera.distanceMin) _user_camera.setCameraDistance (4.25f);
 		
 		_user_camera.orbitSpeedMultiplier = 5f;
