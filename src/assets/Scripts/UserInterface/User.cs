@@ -311,7 +311,7 @@ public class User : Base
 			int row = 0;
 			for (float lineIndex = firstLine; lineIndex < lastLine; lineIndex += 1f)
 			{
-				int left = 0 + consoleLinePadding;
+				int left = consoleX + consoleLinePadding;
 				int top = consoleY + consoleLinePadding * row + consoleLineHeight * row;
 				int width = Screen.width - consoleLinePadding * 2;
 				int height = consoleLineHeight;
